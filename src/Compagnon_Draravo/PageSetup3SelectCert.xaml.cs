@@ -1,3 +1,4 @@
+using appdata = TalleNex.appdata;
 using TalleNex.Commun;
 using TalleNex.tacheLib;
 using TalleNex;
@@ -12,7 +13,7 @@ public partial class PageSetup3SelectCert : ContentPage
     public PageSetup3SelectCert()
     {
         InitializeComponent();
-        CInstall install  = CTaskDraravo.initUserInstall();
+        List<string> install  = CTaskDraravo.initUserInstall();
         mSelectCert.init(install);
         BindingContext = mSelectCert;
         Appearing += PageSetup3SelectCert_Appearing;

@@ -1,5 +1,4 @@
 using TalleNex.appdata;
-using TalleNex.cpm;
 using TalleNex.tacheLib;
 using System.Runtime.CompilerServices;
 

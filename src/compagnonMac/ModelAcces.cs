@@ -1,5 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using System.Text.Json.Serialization;
 #if MACCATALYST
 using compagnonMac;
 #endif
@@ -8,12 +9,15 @@ namespace compagnonMac
     public partial class ModelAcces : ObservableObject
     {
         [ObservableProperty]
+        [JsonPropertyName("service")]
         private bool _accesService = false;
 
         [ObservableProperty]
+        [JsonPropertyName("ihm")]
         private bool _accesIhm = false;
 
         [ObservableProperty]
+        [JsonPropertyName("apimail")]
         private bool _accesApimail = false;
 
         [ObservableProperty]

@@ -9,35 +9,6 @@ using System.Diagnostics;
 
 namespace compagnonMac;
 
-public partial class ModelAcces : ObservableObject
-{
-	[ObservableProperty] 
-	[JsonPropertyName("apimail")]
-	private bool accesApimail;
-	[ObservableProperty]
-	[JsonPropertyName("ihm")]
-	private bool accesIhm;
-	[ObservableProperty]
-	[JsonPropertyName("service")]
-	private bool accesService;
-	[ObservableProperty]
-	private bool conditionsNonValides;
-	[ObservableProperty]
-	private bool demandeRestart;
-	[ObservableProperty]
-	private bool listedApimail;
-	[ObservableProperty]
-	private bool installedApimail;
-	[ObservableProperty]
-	private bool skipApimail;
-	[ObservableProperty]
-	private bool afficheAideApimail;
-	[ObservableProperty]
-	private bool videoAccesComplet;
-	[ObservableProperty]
-	private bool videoApimail;
-}
-
 public partial class PageAccesComplet : ContentPage
 {
 	public ModelAcces mAcces;

@@ -2,7 +2,6 @@ using System.Text.RegularExpressions;
 using System.Web;
 using TalleNex;
 using TalleNex.appdata;
-using TalleNex.tacheDownload;
 using TalleNex.tacheLib;
 using CommunityToolkit.Mvvm.ComponentModel;
 using compagnonMac.libdraravo;

@@ -86,3 +86,12 @@ namespace TalleNex.Commun
     #endregion
     #endregion
 }
+
+namespace TalleNex.Commun
+{
+    // Données des réponses de l'API : rien ne les lit
+    internal class CDataAuth { }
+    internal class CDataInfos { }
+    internal class CDataOtpMediaId { }
+    internal class CWebApiCodeInstall { }
+}

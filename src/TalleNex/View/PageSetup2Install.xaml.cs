@@ -200,7 +200,7 @@ public partial class PageSetup2Install : ContentPage
 
     private async void TapUrl_Tapped(object sender, TappedEventArgs e)
     {
-        await DataTransfer.Clipboard.SetTextAsync(VMSetupCle.MSetupCle.UrlInstall);
+        await Clipboard.SetTextAsync(VMSetupCle.MSetupCle.UrlInstall);
     }
 
     private async void cancel_Clicked(object sender, EventArgs e)

@@ -1,10 +1,10 @@
 using TalleNex.Commun;
+using TalleNex.Data;
 using compagnonMac.libdraravo;
 using compagnonMac.ViewModel;
 using Compagnon_Draravo;
 using System.Security.Cryptography;
 using System.Web;
-using static TalleNex.Commun.StartMode;
 
 namespace TalleNex.appdata
 {

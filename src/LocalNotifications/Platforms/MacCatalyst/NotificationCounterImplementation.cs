@@ -1,3 +1,4 @@
+using CommunityToolkit.Mvvm.Messaging;
 using Foundation;
 using Microsoft.Extensions.DependencyInjection;
 using System;

@@ -1,0 +1,16 @@
+using CommunityToolkit.Maui;
+
+namespace compagnonMac;
+
+public static class MauiProgram
+{
+	public static MauiApp CreateMauiApp()
+	{
+		var builder = MauiApp.CreateBuilder();
+		builder
+			.UseMauiApp<App>()
+			.UseMauiCommunityToolkit();
+
+		return builder.Build();
+	}
+}
