@@ -178,7 +178,9 @@ namespace MacCatalyst
 				case "click":
 					View bouton = Visibles().OfType<View>().LastOrDefault(v => v is Button b && b.Text == arg
 						|| v is ImageButton ib && NomImage(ib.Source) == arg || v is Button bi && NomImage(bi.ImageSource) == arg);
-					if (bouton == null) erreur = "aucun bouton « " + arg + " »";
+					ShellItem onglet = Shell.Current?.Items.FirstOrDefault(i => i.Title == arg);
+					if (bouton == null && onglet != null) Shell.Current.CurrentItem = onglet;
+					else if (bouton == null) erreur = "aucun bouton « " + arg + " »";
 					else if (!bouton.IsEnabled) erreur = "bouton « " + arg + " » inactif";
 					else ((IButton)bouton).Clicked();
 					break;
@@ -291,6 +293,7 @@ namespace MacCatalyst
 			Page page = PageCourante;
 			StringBuilder sb = new();
 			sb.AppendLine($"=== {page?.GetType().Name} « {page?.Title} » {Shell.Current?.CurrentState?.Location}");
+			if (Shell.Current?.Items.Count > 1) sb.AppendLine("  onglets : " + string.Join(" ", Shell.Current.Items.Select(i => $"[{i.Title}]")));
 			foreach (Element e in Visibles())
 			{
 				string ligne = e switch
