@@ -29,7 +29,14 @@ namespace MacCatalyst
 		// Vues des éléments de CollectionView faites depuis leur ItemTemplate, pour pouvoir les toucher
 		static readonly List<View> elementsListes = new();
 
-		public static void Trace(string in_texte) => Console.WriteLine("[mac] " + in_texte);
+		// Ce que la plateforme a fait (ouvert, composé, notifié), dans l'ordre
+		public static readonly List<string> Journal = new();
+
+		public static void Trace(string in_texte)
+		{
+			lock (Journal) Journal.Add(in_texte);
+			Console.WriteLine("[mac] " + in_texte);
+		}
 
 		public static void SurFilUi(Action in_action) => Ui.Dispatch(in_action);
 
@@ -171,13 +178,19 @@ namespace MacCatalyst
 		{
 			string verbe = in_commande.Split(' ')[0];
 			string arg = in_commande.Length > verbe.Length ? in_commande[(verbe.Length + 1)..] : "";
+			// « @n » à la fin : le n-ième élément qui convient plutôt que le dernier
+			int rangVoulu = 0;
+			System.Text.RegularExpressions.Match rangTexte = System.Text.RegularExpressions.Regex.Match(arg, @" @(\d+)$");
+			if (verbe == "type") rangTexte = System.Text.RegularExpressions.Regex.Match(arg, @" @(\d+) *=");
+			if (rangTexte.Success && verbe is "click" or "tap" or "type") { rangVoulu = int.Parse(rangTexte.Groups[1].Value); arg = arg.Remove(rangTexte.Index, rangTexte.Length - (verbe == "type" ? 1 : 0)); }
+			T Choisit<T>(IEnumerable<T> in_liste) => rangVoulu > 0 ? in_liste.ElementAtOrDefault(rangVoulu - 1) : in_liste.LastOrDefault();
 			string erreur = null;
 			int attente = 400;
 			switch (verbe)
 			{
 				case "click":
-					View bouton = Visibles().OfType<View>().LastOrDefault(v => v is Button b && b.Text == arg
-						|| v is ImageButton ib && NomImage(ib.Source) == arg || v is Button bi && NomImage(bi.ImageSource) == arg);
+					View bouton = Choisit(Visibles().OfType<View>().Where(v => v is Button b && b.Text == arg
+						|| v is ImageButton ib && NomImage(ib.Source) == arg || v is Button bi && NomImage(bi.ImageSource) == arg));
 					ShellItem onglet = Shell.Current?.Items.FirstOrDefault(i => i.Title == arg);
 					if (bouton == null && onglet != null) Shell.Current.CurrentItem = onglet;
 					else if (bouton == null) erreur = "aucun bouton « " + arg + " »";
@@ -185,8 +198,8 @@ namespace MacCatalyst
 					else ((IButton)bouton).Clicked();
 					break;
 				case "tap":
-					View touche = Visibles().Where(e => TexteDe(e) == arg || e is Image i && NomImage(i.Source) == arg)
-						.Select(AvecToucher).LastOrDefault(v => v != null);
+					View touche = Choisit(Visibles().Where(e => TexteDe(e) == arg || e is Image i && NomImage(i.Source) == arg)
+						.Select(AvecToucher).Where(v => v != null));
 					if (touche == null) erreur = "rien à toucher pour « " + arg + " »";
 					else foreach (TapGestureRecognizer t in touche.GestureRecognizers.OfType<TapGestureRecognizer>())
 						typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(t, [touche, null]);
@@ -194,7 +207,7 @@ namespace MacCatalyst
 				case "type":
 					int egal = arg.IndexOf('=');
 					string nom = egal < 0 ? arg : arg[..egal].Trim();
-					InputView champ = Visibles().OfType<InputView>().LastOrDefault(c => c.Placeholder == nom || c.StyleId == nom);
+					InputView champ = Choisit(Visibles().OfType<InputView>().Where(c => c.Placeholder == nom || c.StyleId == nom));
 					if (champ == null || egal < 0) erreur = "aucun champ « " + nom + " » (type <champ> = <texte>)";
 					else if (!champ.IsEnabled || champ.IsReadOnly) erreur = "champ « " + nom + " » inactif";
 					else champ.Text = arg[(egal + 1)..].Trim();
@@ -308,6 +321,8 @@ namespace MacCatalyst
 					Image i when i.Source is StreamImageSource => "image (flux)",
 					ActivityIndicator { IsRunning: true } => "…",
 					ProgressBar pb => $"progression {pb.Progress:P0}",
+					WebView { Source: UrlWebViewSource u } => "web : " + u.Url,
+					WebView { Source: HtmlWebViewSource h } => "web : " + System.Text.RegularExpressions.Regex.Replace(h.Html ?? "", "<[^>]*>", " ").Trim(),
 					_ => null,
 				};
 				if (ligne != null) sb.AppendLine("  " + ligne);

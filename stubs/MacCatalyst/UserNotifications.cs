@@ -94,7 +94,7 @@ namespace UserNotifications
 		public void SetBadgeCount(nint newBadgeCount, Action<NSError> completionHandler)
 		{
 			BadgeCount = newBadgeCount;
-			Console.WriteLine($"[mac] badge : {newBadgeCount}");
+			MacCatalyst.Hote.Trace($"badge : {newBadgeCount}");
 			completionHandler?.Invoke(null);
 		}
 
@@ -109,7 +109,7 @@ namespace UserNotifications
 		{
 			UNNotification notification = new UNNotification(in_request);
 			Delivered.Add(notification);
-			Console.WriteLine($"[mac] notification {Delivered.Count} : {in_request.Content.Title} | {in_request.Content.Body}");
+			MacCatalyst.Hote.Trace($"notification {Delivered.Count} : {in_request.Content.Title} | {in_request.Content.Body}");
 			Delegate?.WillPresentNotification(this, notification, _ => { });
 		}
 

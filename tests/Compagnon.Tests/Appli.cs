@@ -13,17 +13,28 @@ public class Appli
 	{
 		if (Environment.GetEnvironmentVariable("COMPAGNON_HOME") is not { Length: > 0 })
 			Environment.SetEnvironmentVariable("COMPAGNON_HOME", Directory.CreateTempSubdirectory("compagnon-tests").FullName);
+		// Un utilisateur installé, avec sa clef de l'année en cours
+		Directory.CreateDirectory(DossierClefs);
+		File.WriteAllText(Path.Combine(DossierClefs, Utilisateur + ".p12"), "certificat");
+		File.WriteAllText(Path.Combine(DossierClefs, $"{Utilisateur}_{DateTime.Now.Year}.key"), "clef");
 		Hote.Demarre(typeof(AppDelegate));
 		PremierEcran = Fait("wait 500").GetAwaiter().GetResult();
 	}
 
+	public const string Utilisateur = "dupont";
+	public static readonly string DossierClefs = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Documents", "DRARAVO2", "Clefs2");
+
 	public static string PremierEcran { get; private set; }
+
+	public static Task Va(string in_route) => Hote.SurUi(() => Shell.Current.GoToAsync(in_route)).Unwrap();
+
+	public static bool Journalise(string in_texte) { lock (Hote.Journal) return Hote.Journal.Any(l => l.Contains(in_texte)); }
 
 	// Retour à la page principale, les dialogues ouverts fermés
 	public static async Task<string> Accueil()
 	{
 		while (!(await Hote.Commande("answer")).StartsWith("? ")) { }
-		await await Hote.SurUi(() => Shell.Current.GoToAsync("//MainPage"));
+		await Va("//MainPage");
 		return await Fait("wait 300");
 	}
 

@@ -1,3 +1,8 @@
+using System.Reflection;
+using MacCatalyst;
+using TalleNex.appdata;
+using TalleNex.libdraravo;
+using TalleNex.tacheLib;
 using Xunit;
 
 namespace Compagnon.Tests;
@@ -9,16 +14,51 @@ public class DemarrageTests
 	public async Task L_app_demarre_sur_MainPage_et_repond_aux_dialogues()
 	{
 		Assert.Contains("=== MainPage", Appli.PremierEcran);
-		Assert.Contains("La communication avec le service est impossible", Appli.PremierEcran);
+		Assert.Contains(Appli.Utilisateur, Appli.PremierEcran);
+		Assert.Contains("Notifications non lues : 3", Appli.PremierEcran);
 
 		string ecran = await Appli.Accueil();
-
-		ecran = await Appli.Fait("click Support", "PageSupport");
+		ecran = await Appli.Fait("click Support", "Lib : 2.4.0");
 		Assert.Contains("//MainPage/PageSupport", ecran);
+		Assert.Matches(@"UMID : [0-9A-F]{16}", ecran);
+		Assert.Contains("Version : 1.0-1  " + System.Runtime.InteropServices.RuntimeInformation.ProcessArchitecture.ToString().ToLower(), ecran);
 		ecran = await Appli.Fait("tap Configurer Apimail", "ALERTE");
 		Assert.Contains("Apimail® n'est pas installé", ecran);
 		ecran = await Appli.Fait("answer Ok");
 		Assert.DoesNotContain("ALERTE", ecran);
 		await Appli.Fait("back", "=== MainPage");
+	}
+
+	[Fact]
+	public async Task Avec_la_preference_webSocket_le_demarrage_passe_par_le_websocket()
+	{
+		MyData.pref.webSocket.save(true);
+		try
+		{
+			await Relance();
+			Assert.IsType<CWebSocket>(Transport());
+			Assert.Contains(Appli.Utilisateur, await Appli.Fait("show"));
+			Assert.Equal(3, CTaskDraravo.notifications_notificationCount());
+		}
+		finally
+		{
+			MyData.pref.webSocket.save(false);
+			await Relance();
+		}
+		Assert.IsType<CNamedPipeClient>(Transport());
+	}
+
+	// La page principale refait l'initialisation, comme après PageProxy
+	static async Task Relance()
+	{
+		await Hote.SurUi(() => { CTaskDraravo.delDraravo(); MyData.data.appInitialisee = false; return 0; });
+		await Appli.Va("//MainPage/PageSupport");
+		await Appli.Accueil();
+	}
+
+	static CInterfaceCom Transport()
+	{
+		object lib = typeof(CTaskDraravo).GetField("comLibDraravo", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		return (CInterfaceCom)typeof(CComLibDraravo).GetField("commPipe", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(lib);
 	}
 }
