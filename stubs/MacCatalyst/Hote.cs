@@ -104,6 +104,8 @@ namespace MacCatalyst
 				(facade.GetMethod("SetDefault", BindingFlags.NonPublic | BindingFlags.Static)
 					?? facade.GetMethod("SetCurrent", BindingFlags.NonPublic | BindingFlags.Static)).Invoke(null, [service]);
 
+			DependencyService.Register<IFontNamedSizeService, TaillesPolices>();
+
 			delegueApp = (MauiUIApplicationDelegate)Activator.CreateInstance(in_typeDelegue);
 			delegueApp.FinishedLaunching(UIApplication.SharedApplication, new NSDictionary());
 
@@ -381,6 +383,17 @@ namespace MacCatalyst
 			minuterie.Start();
 		}
 		public override void Stop() { minuterie?.Stop(); minuterie = null; }
+	}
+
+	// Tailles nommées des polices (FontSize="Large"), comme sur Mac
+	sealed class TaillesPolices : IFontNamedSizeService
+	{
+		public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => size switch
+		{
+			NamedSize.Micro => 12, NamedSize.Small => 14, NamedSize.Medium => 17, NamedSize.Large => 22,
+			NamedSize.Body => 17, NamedSize.Caption => 12, NamedSize.Header => 22, NamedSize.Subtitle => 20, NamedSize.Title => 28,
+			_ => 17,
+		};
 	}
 
 	// Handlers sans vue native : ils portent le MauiContext
