@@ -43,6 +43,7 @@ public class Etat
 	public List<string> Plugins { get; set; } = new();
 	public HashSet<string> NotifsAffichees { get; set; } = new();
 	public HashSet<string> NotifsLues { get; set; } = new();
+	public Telechargement Telechargement { get; set; }
 }
 
 public class NotificationSeed

@@ -17,6 +17,7 @@ public class Appli
 		Directory.CreateDirectory(DossierClefs);
 		File.WriteAllText(Path.Combine(DossierClefs, Utilisateur + ".p12"), "certificat");
 		File.WriteAllText(Path.Combine(DossierClefs, $"{Utilisateur}_{DateTime.Now.Year}.key"), "clef");
+		File.WriteAllText(Path.Combine(DossierClefs, "durand.p12"), "certificat");
 		Hote.Demarre(typeof(AppDelegate));
 		PremierEcran = Fait("wait 500").GetAwaiter().GetResult();
 	}

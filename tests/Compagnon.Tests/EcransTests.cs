@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using compagnonMac;
 using compagnonMac.libdraravo;
 using MacCatalyst;
@@ -143,9 +144,35 @@ public class EcransTests
 		await Hote.SurUi(() => { for (int i = 0; i < 40; i++) CTaskDraravo.ping(); return 0; });
 		Assert.Contains("Indiquez votre nom d'utilisateur", await Appli.Fait("click Appuyez ici pour envoyer les informations", "CHOIX"));
 		Assert.True(new FileInfo(Path.Combine(CStorage.documentsDir, "compagnonMac-T42-logCompagnon.txt")).Length > 2000);
-		await Appli.Fait("answer Anonyme");
+		await Appli.Fait("answer " + Appli.Utilisateur, "Envoi réussi");
+		string webdav = Path.Combine(Environment.GetEnvironmentVariable("COMPAGNON_WEB_ETAT"), "webdav");
+		Assert.Contains("Utilisateur : " + Appli.Utilisateur, File.ReadAllText(Path.Combine(webdav, "compagnonMac-T42-trace.txt")));
+		Assert.True(new FileInfo(Path.Combine(webdav, "compagnonMac-T42-logCompagnon.txt")).Length > 2000);
 
-		await Appli.Va("//MainPage/PageTrace");
+		// Serveur arrêté : l'échec est dit et la saisie rendue
+		Process web = Process.GetProcessesByName("WebServices").Single();
+		string programme = web.MainModule.FileName;
+		web.Kill();
+		web.WaitForExit();
+		try
+		{
+			await Appli.Accueil();
+			await Appli.Va("PageTrace");
+			page = (PageTrace)Hote.PageCourante;
+			await Appli.Fait("type Numéro de ticket = T43");
+			await Appli.Fait("click Appuyez ici pour envoyer les informations", "CHOIX");
+			string ecran = await Appli.Fait("answer Anonyme", "refused");
+			Assert.DoesNotContain("Envoi réussi", ecran);
+			Assert.True(page.mTrace.SaisiePossible);
+		}
+		finally
+		{
+			Process.Start(programme);
+			await Task.Delay(1500);
+		}
+
+		await Appli.Accueil();
+		await Appli.Va("PageTrace");
 		await Appli.Fait("click Traces actives", "[Traces inactives]");
 		Assert.False((await Options()).isActive());
 	}
@@ -179,10 +206,13 @@ public class EcransTests
 	}
 
 	[Fact]
-	public async Task DetailPage_montre_les_clefs_des_trois_annees()
+	public async Task DetailPage_montre_l_annuaire_et_les_clefs_des_trois_annees()
 	{
 		await Appli.Accueil();
-		string ecran = await Appli.Fait("tap " + Appli.Utilisateur, "Informations non trouvées");
+		Assert.Contains("Informations non trouvées", await Appli.Fait("tap durand", "Informations non trouvées"));
+		await Appli.Fait("back", "=== MainPage");
+		string ecran = await Appli.Fait("tap " + Appli.Utilisateur, "Jean Dupont");
+		Assert.Matches("Jean Dupont\\s+Médecine générale\\s+Cabinet du Parc\\s+Lyon", ecran);
 		string avant = (DateTime.Now.Year - 1).ToString(), apres = (DateTime.Now.Year + 1).ToString();
 		Assert.Matches($"{avant}\\s+Clef non installée\\s+{annee}\\s+Clef active\\s+{apres}\\s+Clef non installée", ecran);
 
