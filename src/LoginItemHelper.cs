@@ -100,11 +100,10 @@ public static class LoginItemHelper
             process.StartInfo.CreateNoWindow = true;
             process.Start();
 
-            // Only standard error is read and returned. Standard output is redirected but never
-            // read here. Reading to the end before WaitForExit keeps the wait from blocking on a
-            // full pipe.
+            // La sortie d'osascript (le résultat du script) puis ses erreurs sont rendues. Reading
+            // to the end before WaitForExit keeps the wait from blocking on a full pipe.
             StreamReader stderr = process.StandardError;
-            ret = stderr.ReadToEnd();
+            ret = process.StandardOutput.ReadToEnd() + stderr.ReadToEnd();
 
             process.WaitForExit();
         }
@@ -195,6 +194,13 @@ public static class LoginItemHelper
     public async static Task<bool> installLaunchAgent ()
     {
         bool res = false;
+        // Droits d'administrateur pour écrire dans /Library/LaunchDaemons
+        if (new ClientDraravo.Platforms.MacCatalyst.MacOSAdminPrivileges().RequestAdminPrivileges())
+        {
+            await CopyFileToAppDataDirectory (nomFichierPList);
+            startLaunchAgent();
+            res = File.Exists (pathLaunchAgentsPlist);
+        }
         await Task.Delay (100);
         return res;
     }

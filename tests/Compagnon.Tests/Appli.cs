@@ -27,6 +27,14 @@ public class Appli
 
 	public static string PremierEcran { get; private set; }
 
+	// La page principale refait l'initialisation, comme après PageProxy
+	public static async Task Relance()
+	{
+		await Hote.SurUi(() => { TalleNex.tacheLib.CTaskDraravo.delDraravo(); TalleNex.appdata.MyData.data.appInitialisee = false; return 0; });
+		await Va("//MainPage/PageSupport");
+		await Accueil();
+	}
+
 	public static Task Va(string in_route) => Hote.SurUi(() => Shell.Current.GoToAsync(in_route)).Unwrap();
 
 	public static bool Journalise(string in_texte) { lock (Hote.Journal) return Hote.Journal.Any(l => l.Contains(in_texte)); }

@@ -35,7 +35,7 @@ public class DemarrageTests
 		MyData.pref.webSocket.save(true);
 		try
 		{
-			await Relance();
+			await Appli.Relance();
 			Assert.IsType<CWebSocket>(Transport());
 			Assert.Contains(Appli.Utilisateur, await Appli.Fait("show"));
 			Assert.Equal(3, CTaskDraravo.notifications_notificationCount());
@@ -43,17 +43,9 @@ public class DemarrageTests
 		finally
 		{
 			MyData.pref.webSocket.save(false);
-			await Relance();
+			await Appli.Relance();
 		}
 		Assert.IsType<CNamedPipeClient>(Transport());
-	}
-
-	// La page principale refait l'initialisation, comme après PageProxy
-	static async Task Relance()
-	{
-		await Hote.SurUi(() => { CTaskDraravo.delDraravo(); MyData.data.appInitialisee = false; return 0; });
-		await Appli.Va("//MainPage/PageSupport");
-		await Appli.Accueil();
 	}
 
 	static CInterfaceCom Transport()
