@@ -1,4 +1,5 @@
 using CommunityToolkit.Maui;
+using LocalNotifications.Platforms.MacCatalyst;
 
 namespace compagnonMac;
 
@@ -10,6 +11,8 @@ public static class MauiProgram
 		builder
 			.UseMauiApp<App>()
 			.UseMauiCommunityToolkit();
+
+		builder.Services.AddSingleton<INotificationManagerService, NotificationManagerService>();
 
 		return builder.Build();
 	}
