@@ -100,8 +100,8 @@ public static class LoginItemHelper
             process.StartInfo.CreateNoWindow = true;
             process.Start();
 
-            // La sortie d'osascript (le résultat du script) puis ses erreurs sont rendues. Reading
-            // to the end before WaitForExit keeps the wait from blocking on a full pipe.
+            // La sortie d'osascript (le résultat du script) puis ses erreurs sont rendues ; tout
+            // est lu avant WaitForExit pour ne pas bloquer sur un tube plein.
             StreamReader stderr = process.StandardError;
             ret = process.StandardOutput.ReadToEnd() + stderr.ReadToEnd();
 
