@@ -182,9 +182,8 @@ namespace MacCatalyst
 			string arg = in_commande.Length > verbe.Length ? in_commande[(verbe.Length + 1)..] : "";
 			// « @n » à la fin : le n-ième élément qui convient plutôt que le dernier
 			int rangVoulu = 0;
-			System.Text.RegularExpressions.Match rangTexte = System.Text.RegularExpressions.Regex.Match(arg, @" @(\d+)$");
-			if (verbe == "type") rangTexte = System.Text.RegularExpressions.Regex.Match(arg, @" @(\d+) *=");
-			if (rangTexte.Success && verbe is "click" or "tap" or "type") { rangVoulu = int.Parse(rangTexte.Groups[1].Value); arg = arg.Remove(rangTexte.Index, rangTexte.Length - (verbe == "type" ? 1 : 0)); }
+			System.Text.RegularExpressions.Match rangTexte = System.Text.RegularExpressions.Regex.Match(arg, verbe == "type" ? @" @(\d+)(?= *=)" : @" @(\d+)$");
+			if (rangTexte.Success && verbe is "click" or "tap" or "type") { rangVoulu = int.Parse(rangTexte.Groups[1].Value); arg = arg.Remove(rangTexte.Index, rangTexte.Length); }
 			T Choisit<T>(IEnumerable<T> in_liste) => rangVoulu > 0 ? in_liste.ElementAtOrDefault(rangVoulu - 1) : in_liste.LastOrDefault();
 			string erreur = null;
 			int attente = 400;
