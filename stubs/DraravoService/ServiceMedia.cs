@@ -28,8 +28,10 @@ public partial class Service
 		actions["plugin_ApicGetMedia_cancelDemat"] = r => Plugin() ?? Travail() ?? Garde(() => etat.Telechargement = null);
 	}
 
-	static JsonObject Media(string in_id) => JsonSerializer.Deserialize<List<JsonObject>>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "medias.json")))
-		.FirstOrDefault(m => (string)m["mediaid"] == in_id);
+	// Les médias, lus une fois dans le fichier partagé avec le serveur des codes courts
+	static readonly List<JsonObject> medias = JsonSerializer.Deserialize<List<JsonObject>>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "medias.json")));
+
+	static JsonObject Media(string in_id) => medias.FirstOrDefault(m => (string)m["mediaid"] == in_id);
 
 	Reponse Plugin() => etat.Plugins.Contains("ApicGetMedia") ? null : Reponse.Erreur(-2, "Plugin ApicGetMedia non chargé");
 
