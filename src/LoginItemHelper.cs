@@ -23,6 +23,7 @@ public static class LoginItemHelper
     {
         bool ret = false;
         string res = execOsaScript(scriptLogin);
+        ret = checkOuvertureSession();
         return ret;
     }
 
@@ -87,10 +88,10 @@ public static class LoginItemHelper
         if (File.Exists(tempScript))
         {
             // Ajouter les permissions d'exécution au fichier shell script
-            Process.Start("chmod", "+x " + tempScript);
+            Process.Start("chmod", "+x " + tempScript).Dispose();
 
             // execut scrip!t
-            Process process = new Process();
+            using Process process = new Process();
 
             process.StartInfo.FileName = "bash";
             process.StartInfo.Arguments = tempScript;
@@ -171,6 +172,7 @@ public static class LoginItemHelper
                     StreamReader stdout = process.StandardOutput;
                     string output = stdout.ReadToEnd();
                     process.WaitForExit();
+                    process.Dispose();
 
                     // Case-sensitive substring match anywhere in the full "ps ax" listing, so any
                     // process line mentioning "CompagnonService" counts as running.
@@ -215,10 +217,9 @@ public static class LoginItemHelper
 
     public static void stopLaunchAgent(bool in_deletePList = false)
     {
-        // launchctl is started without waiting, so the plist deletion below does not wait for the
-        // unload to complete.
+        // launchctl is waited for, so the plist is deleted only once the unload has read it.
         string arguments = " unload -w " + pathLaunchAgentsPlist;
-        Process.Start("launchctl", arguments);
+        Process.Start("launchctl", arguments).WaitForExit();
         if (in_deletePList && File.Exists(pathLaunchAgentsPlist))
         {
             File.Delete (pathLaunchAgentsPlist);

@@ -152,9 +152,9 @@ public partial class COptions : ObservableObject
     private bool valideIp(string in_ip)
     {
         bool res = false;
-        // Each part must parse as an integer from 0 to 255. TryParse accepts a leading sign and
-        // surrounding spaces, so " 7" and "+7" pass and are joined into ProxyIP unchanged.
-        if (int.TryParse(in_ip, out int ip))
+        // Each part must be digits only, from 0 to 255: no sign and no spaces, since the part is
+        // joined into ProxyIP unchanged.
+        if (int.TryParse(in_ip, System.Globalization.NumberStyles.None, null, out int ip))
         {
             res = ip >= 0 && ip < 256;
         }
@@ -188,7 +188,7 @@ public partial class COptions : ObservableObject
         out_res = "Test en cours";
         try
         {
-            Ping pingSender = new();
+            using Ping pingSender = new();
             PingOptions options = new()
             {
                 DontFragment = true

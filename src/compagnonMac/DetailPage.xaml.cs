@@ -76,7 +76,7 @@ public partial class DetailPage :ContentPage,IQueryAttributable
         try
         {
             // recherche des données de l'utilisateur
-            HttpClient httpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
 
             var dict = new Dictionary<string, string>
             {
@@ -88,7 +88,7 @@ public partial class DetailPage :ContentPage,IQueryAttributable
             // change the query sent.
             string query = "https://annuaire.example/api/search_annuaire.php?query=" + mVm.Username;
 
-            var response = await httpClient.PostAsync(query, formContent);
+            using var response = await httpClient.PostAsync(query, formContent);
             if (response != null)
             {
                 CAnnuairePro? info = await response.Content.ReadFromJsonAsync<CAnnuairePro>();

@@ -12,6 +12,8 @@ namespace compagnonMac;
 public partial class PageAccesComplet : ContentPage
 {
 	public ModelAcces mAcces;
+	// Chaque chargement a son numéro ; la boucle d'un chargement précédent s'arrête
+	private int numChargement = 0;
 
 	public PageAccesComplet()
 	{
@@ -19,6 +21,12 @@ public partial class PageAccesComplet : ContentPage
 		mAcces = new ModelAcces();
 		BindingContext = mAcces;
 		this.Loaded += PageAccesComplet_Loaded;
+		this.Unloaded += PageAccesComplet_Unloaded;
+	}
+
+	private void PageAccesComplet_Unloaded(object? sender, EventArgs e)
+	{
+		numChargement++;
 	}
 
     private async void PageAccesComplet_Loaded(object? sender, EventArgs e)
@@ -26,8 +34,10 @@ public partial class PageAccesComplet : ContentPage
 		bool finReglage = false;
 		bool lancementPanneau = false;
 		bool hasSkipApimail = TalleNex.appdata.MyData.pref.skipApimail.get();
+		int ceChargement = ++numChargement;
+		mAcces.SkipApimail = hasSkipApimail;
 		mAcces.InstalledApimail = CAccesComplet.presenceApimail();
-		while (!finReglage)
+		while (!finReglage && ceChargement == numChargement)
 		{
 			// Each pass fades the ellipses for grants still missing to 0.3 and back over about two
 			// seconds, so checks run roughly every two seconds; granted ones are held at full
@@ -36,6 +46,8 @@ public partial class PageAccesComplet : ContentPage
 			if (! mAcces.AccesIhm) ellipseCompagnon.FadeTo(0.3, 1000);
 			if (! mAcces.AccesService) ellipseService.FadeTo(0.3, 1000);
 			await Task.Delay(1000);
+			// Page quittée pendant l'attente : plus d'ellipses à animer
+			if (ceChargement != numChargement) break;
 			if (! mAcces.AccesApimail) ellipseApimail.FadeTo(1.0, 1000);
 			else ellipseApimail.Opacity = 1.0;
 			if (! mAcces.AccesIhm) ellipseCompagnon.FadeTo(1.0, 1000);

@@ -114,10 +114,11 @@ public partial class PageNotif : ContentPage, IQueryAttributable
     
     private async void webview_Navigating(object sender, WebNavigatingEventArgs e)
     {
-        // Links starting with "http" (this includes https) are also opened in the system handler;
-        // other schemes are left to the web view.
+        // Links starting with "http" (this includes https) are opened in the system handler instead
+        // of the web view; other schemes are left to the web view.
         if (e.Url.StartsWith("http"))
         {
+            e.Cancel = true;
             await Launcher.Default.OpenAsync(e.Url);
         }
     }

@@ -56,6 +56,7 @@ namespace compagnonMac
                 }
                 catch (Exception ex)
                 {
+                    listener.Close();
                     mTransfert.Message = ex.Message;
                     retry++;
                     if (retry == 100)
@@ -70,7 +71,7 @@ namespace compagnonMac
             {
                 mTransfert.genereQrcode();
                 cts = new CancellationTokenSource();
-                _ = Task.Run(async () => await TaskServeurHTTP(cts));
+                _ = Task.Run(async () => await TaskServeurHTTP(cts, listener));
             }
         }
 
@@ -84,7 +85,7 @@ namespace compagnonMac
         {
         }
 
-        private async Task TaskServeurHTTP(CancellationTokenSource in_cts)
+        private async Task TaskServeurHTTP(CancellationTokenSource in_cts, HttpListener in_listener)
         {
             bool finTransfert = false;
             mTransfert.Listening = true;
@@ -95,11 +96,11 @@ namespace compagnonMac
             {
                 while (mTransfert.Listening && !finTransfert)
                 {
-                    var context = await listener!.GetContextAsync().WaitAsync(in_cts.Token);
+                    var context = await in_listener.GetContextAsync().WaitAsync(in_cts.Token);
 
                     var request = context.Request;
                     var response = context.Response;
-                    byte[]? buffer = null;
+                    byte[] buffer = [];
 
                     mTransfert.Message = "Traitement requête";
 
@@ -167,9 +168,9 @@ namespace compagnonMac
             catch (TaskCanceledException) { /* arrêt normal */ }
             catch (Exception ex) { mTransfert.Message = ex.Message; }
 
-            if (listener != null) { listener.Close(); listener = null; }
-
-            mTransfert.Listening = false;
+            // Seul le serveur courant est oublié : un redémarrage a pu en lancer un autre
+            in_listener.Close();
+            if (listener == in_listener) { listener = null; mTransfert.Listening = false; }
 
             if (finTransfert)
             {

@@ -74,7 +74,7 @@ public partial class PageTrace : ContentPage
 		CXmlEntete ?reponse = CTaskDraravo.getExportLog(fichierExport, CStorage.documentsDir, DateTime.Now.AddDays(-5), DateTime.Now, "");
 		bool logsOk = false;
 		string fullPathLocalExport = Path.Combine(CStorage.documentsDir, fichierExport);
-		if (File.Exists(fullPathLocalExport) && reponse.Errno == 0)
+		if (File.Exists(fullPathLocalExport) && reponse != null && reponse.Errno == 0)
 		{
 			FileInfo fileInfo = new FileInfo(fullPathLocalExport);
 			// An export of 2000 bytes or less counts as not enough logs, and the user is asked
@@ -157,7 +157,7 @@ public partial class PageTrace : ContentPage
 			var res1 = await CWebRequest.uploadStringToWebdav(fichierTrace, user);
 
 			// The summary is always uploaded, but the log export is uploaded only if the local
-			// file exists.
+			// file exists; without it the result is the summary's alone.
 			if (File.Exists(fullPathLocalExport))
 			{
 
@@ -181,6 +181,15 @@ public partial class PageTrace : ContentPage
 					mTrace.Texte = res1.ToString() + Environment.NewLine + res2.ToString();
 					mTrace.SaisiePossible = true;
 				}
+			}
+			else if (res1 is HttpResponseMessage r1 && r1.IsSuccessStatusCode)
+			{
+				mTrace.Texte = "Envoi réussi. Appuyer ici pour revenir au menu précédent.";
+			}
+			else
+			{
+				mTrace.Texte = res1 is HttpResponseMessage ? "Echec de l'envoi. Appuyer ici pour revenir au menu précédent." : res1.ToString();
+				mTrace.SaisiePossible = true;
 			}
 
 			// Once this is set, the next click on the send button goes back to the main page

@@ -352,7 +352,7 @@ namespace MacCatalyst
 			Task t = in_principal();
 			while (!t.IsCompleted)
 				if (file.TryTake(out Action a, 20))
-					try { a(); } catch (Exception ex) { Console.WriteLine("[mac] exception sur le fil UI : " + ex); }
+					try { a(); } catch (Exception ex) { Hote.Trace("exception sur le fil UI : " + ex); }
 			t.GetAwaiter().GetResult();
 		}
 	}

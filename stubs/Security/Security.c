@@ -13,6 +13,8 @@
 #define errAuthorizationToolExecuteFailure -60031
 
 typedef struct { int cree; } Autorisation;
+typedef struct { const char *name; size_t valueLength; void *value; uint32_t flags; } AuthorizationItem;
+typedef struct { uint32_t count; AuthorizationItem *items; } AuthorizationItemSet;
 
 int32_t AuthorizationCreate(const void *rights, const void *environment, uint32_t flags, Autorisation **authorization)
 {
@@ -21,9 +23,11 @@ int32_t AuthorizationCreate(const void *rights, const void *environment, uint32_
 	return errAuthorizationSuccess;
 }
 
-int32_t AuthorizationCopyRights(Autorisation *authorization, const void *rights, const void *environment, uint32_t flags, void *authorizedRights)
+/* un ensemble vide réussit sans rien demander ni accorder, comme sur macOS */
+int32_t AuthorizationCopyRights(Autorisation *authorization, const AuthorizationItemSet *rights, const void *environment, uint32_t flags, void *authorizedRights)
 {
 	if (authorization == NULL) return errAuthorizationInvalidRef;
+	if (rights == NULL || rights->count == 0) return errAuthorizationSuccess;
 	return geteuid() == 0 ? errAuthorizationSuccess : errAuthorizationDenied;
 }
 

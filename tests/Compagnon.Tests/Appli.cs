@@ -1,3 +1,4 @@
+using System.Runtime.InteropServices;
 using compagnonMac;
 using MacCatalyst;
 using Xunit;
@@ -36,6 +37,17 @@ public class Appli
 	}
 
 	public static Task Va(string in_route) => Hote.SurUi(() => Shell.Current.GoToAsync(in_route)).Unwrap();
+
+	[DllImport("libc")]
+	static extern int seteuid(uint in_uid);
+
+	// Appel fait sous un utilisateur sans droits (nobody), le temps de l'appel
+	public static T CommeUtilisateur<T>(Func<T> in_appel)
+	{
+		Assert.Equal(0, seteuid(65534));
+		try { return in_appel(); }
+		finally { seteuid(0); }
+	}
 
 	public static bool Journalise(string in_texte) { lock (Hote.Journal) return Hote.Journal.Any(l => l.Contains(in_texte)); }
 

@@ -171,6 +171,28 @@ public class EcransTests
 			await Task.Delay(1500);
 		}
 
+		// Service arrêté : pas d'export, la requête part seule et son résultat est dit
+		Process service = Process.GetProcessesByName("CompagnonService").Single();
+		programme = service.MainModule.FileName;
+		service.Kill();
+		service.WaitForExit();
+		try
+		{
+			await Appli.Accueil();
+			await Appli.Va("PageTrace");
+			await Appli.Fait("type Numéro de ticket = T44");
+			await Appli.Fait("click Appuyez ici pour envoyer les informations", "CHOIX");
+			await Appli.Fait("answer Envoyer la requête sans le traces", "Indiquez votre nom d'utilisateur");
+			Assert.Contains("Envoi réussi", await Appli.Fait("answer Anonyme", "Envoi réussi"));
+			Assert.Contains("Utilisateur : Anonyme", File.ReadAllText(Path.Combine(webdav, "compagnonMac-T44-trace.txt")));
+		}
+		finally
+		{
+			Process.Start(programme);
+			await Task.Delay(1500);
+			await Appli.Relance();
+		}
+
 		await Appli.Accueil();
 		await Appli.Va("PageTrace");
 		await Appli.Fait("click Traces actives", "[Traces inactives]");

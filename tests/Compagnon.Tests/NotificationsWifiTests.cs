@@ -66,6 +66,9 @@ public class NotificationsWifiTests
 		Assert.Equal(File.ReadAllBytes(Path.Combine(CStorage.keyfolder, Appli.Utilisateur + ".p12")), await client.GetByteArrayAsync(url + "download=" + Appli.Utilisateur + ".p12"));
 		Assert.Equal("/?appid=FAUX&liste=1 incorrecte", await client.GetStringAsync(transfert.UrlServeur + "?appid=FAUX&liste=1"));
 		Assert.EndsWith("incorrecte", await client.GetStringAsync(url + "autre=1"));
+		// L'identifiant seul : réponse vide, le serveur continue
+		Assert.Equal("", await client.GetStringAsync(transfert.UrlServeur + "?appid=%3CAPP_ID%3E"));
+		Assert.Contains(Appli.Utilisateur, await client.GetStringAsync(url + "liste=1"));
 
 		await Appli.Fait("click Un problème, recommencez ici", "Depuis votre smartphone, scannez ce QR Code");
 		Assert.Contains(Appli.Utilisateur, await client.GetStringAsync(transfert.UrlServeur + "?appid=%3CAPP_ID%3E&liste=1"));

@@ -28,6 +28,8 @@ public class SystemeTests
 		p.WaitForExit();
 	}
 
+	static int Erreurs() { lock (Hote.Journal) return Hote.Journal.Count(l => l.StartsWith("exception sur le fil UI")); }
+
 	static async Task Attend(Func<bool> in_condition)
 	{
 		for (int t = 0; !in_condition() && t < 100; t++) await Task.Delay(100);
@@ -76,8 +78,20 @@ public class SystemeTests
 		await Appli.Fait("tap Consultez les vidéos");
 		Assert.False(page.mAcces.VideoAccesComplet);
 
+		// Page quittée : la vérification s'arrête, sans erreur
+		int erreurs = Erreurs();
+		await Appli.Accueil();
 		try
 		{
+			Tcc("INSERT INTO access (service, client, auth_value) VALUES (@v0, @v1, 2)", "kTCCServiceSystemPolicyAllFiles", clientService);
+			await Task.Delay(4500);
+			Assert.False(page.mAcces.AccesService);
+			Assert.Equal(erreurs, Erreurs());
+			Tcc("DELETE FROM access WHERE service = @v0", "kTCCServiceSystemPolicyAllFiles");
+
+			await Appli.Va("PageAccesComplet");
+			page = (PageAccesComplet)Hote.PageCourante;
+			await Attend(() => Ouvertures(panneau) == avant + 2);
 			Tcc("INSERT INTO access (service, client, auth_value) VALUES (@v0, @v1, 2), (@v0, @v2, 2)",
 				"kTCCServiceSystemPolicyAllFiles", clientService, Microsoft.Maui.ApplicationModel.AppInfo.Current.PackageName);
 			await Appli.Fait("show", "[Configurer Apimail® plus tard]");
@@ -89,8 +103,14 @@ public class SystemeTests
 			await Appli.Fait("click Configurer Apimail® plus tard", "[Cliquez ici pour redémarrer]");
 			Assert.True(MyData.pref.skipApimail.get());
 			Assert.DoesNotContain("Veuillez accorder", await Appli.Fait("show"));
-			Assert.Equal(avant + 1, Ouvertures(panneau));
+			Assert.Equal(avant + 2, Ouvertures(panneau));
 			await Appli.Fait("click Cliquez ici pour redémarrer", "=== MainPage");
+
+			// Le report enregistré vaut à la réouverture
+			await Appli.Va("PageAccesComplet");
+			await Appli.Fait("show", "[Cliquez ici pour redémarrer]");
+			Assert.True(((PageAccesComplet)Hote.PageCourante).mAcces.DemandeRestart);
+			await Appli.Accueil();
 		}
 		finally
 		{
@@ -104,22 +124,24 @@ public class SystemeTests
 	{
 		MacOSAdminPrivileges privileges = new();
 		Assert.True(privileges.RequestAdminPrivileges());
+		// Sans mot de passe d'administrateur, le droit est refusé
+		Assert.False(Appli.CommeUtilisateur(privileges.RequestAdminPrivileges));
 
-		string fichier = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "admin-" + Guid.NewGuid());
+		string[] fichiers = Enumerable.Range(1, 3).Select(i => System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"admin-{i}-" + Guid.NewGuid())).ToArray();
 		TextWriter console = Console.Out;
 		StringWriter sortie = new();
 		Console.SetOut(sortie);
 		try
 		{
-			privileges.ExecuteCommandWithPrivileges("/usr/bin/touch", [fichier, null]);
-			privileges.ExecuteCommandWithPrivileges("/usr/bin/false", [null]);
+			privileges.ExecuteCommandWithPrivileges("/usr/bin/touch", fichiers);
+			privileges.ExecuteCommandWithPrivileges("/usr/bin/false", []);
 		}
 		finally
 		{
 			Console.SetOut(console);
 		}
-		Assert.True(File.Exists(fichier));
-		File.Delete(fichier);
+		Assert.All(fichiers, f => Assert.True(File.Exists(f)));
+		foreach (string f in fichiers) File.Delete(f);
 		Assert.Contains("Command executed successfully with privileges.", sortie.ToString());
 		Assert.Contains("Failed to execute command with privileges. Error code: -60031", sortie.ToString());
 	}
@@ -140,6 +162,12 @@ public class SystemeTests
 		LoginItemHelper.stopLaunchAgent();
 		await Attend(() => !LoginItemHelper.checkAutoStart(LoginItemHelper.VerifRunningDaemon));
 		LoginItemHelper.startLaunchAgent();
+		await Attend(() => LoginItemHelper.checkAutoStart(LoginItemHelper.VerifRunningDaemon));
+		// Arrêt avec suppression du plist : le service s'arrête quand même
+		LoginItemHelper.stopLaunchAgent(true);
+		Assert.False(File.Exists(LoginItemHelper.pathLaunchAgentsPlist));
+		await Attend(() => !LoginItemHelper.checkAutoStart(LoginItemHelper.VerifRunningDaemon));
+		Assert.True(await LoginItemHelper.installLaunchAgent());
 		await Attend(() => LoginItemHelper.checkAutoStart(LoginItemHelper.VerifRunningDaemon));
 		await Task.Delay(1500);
 		await Appli.Relance();

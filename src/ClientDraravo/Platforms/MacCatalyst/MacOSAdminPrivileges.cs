@@ -34,15 +34,20 @@ namespace ClientDraravo.Platforms.MacCatalyst
                 return false;
             }
 
+            // One item: the administrator right. An empty set would succeed without granting anything.
+            var item = new AuthorizationItem { name = Marshal.StringToHGlobalAnsi("system.privilege.admin") };
             var rights = new AuthorizationRights
             {
-                count = 0,
-                items = IntPtr.Zero
+                count = 1,
+                items = Marshal.AllocHGlobal(Marshal.SizeOf<AuthorizationItem>())
             };
+            Marshal.StructureToPtr(item, rights.items, false);
 
             // InteractionAllowed lets the system show its password prompt. Without it the request
             // cannot ask the user.
             status = AuthorizationCopyRights(authRef, ref rights, IntPtr.Zero, AuthorizationFlags.InteractionAllowed | AuthorizationFlags.ExtendRights, IntPtr.Zero);
+            Marshal.FreeHGlobal(rights.items);
+            Marshal.FreeHGlobal(item.name);
 
             if (status == 0)
             {
@@ -68,8 +73,8 @@ namespace ClientDraravo.Platforms.MacCatalyst
             }
 
             // A zero pipe means no output stream is returned, so the tool's output is not read
-            // here.
-            status = AuthorizationExecuteWithPrivileges(authRef, command, AuthorizationFlags.Defaults, arguments, IntPtr.Zero);
+            // here. The native call reads the arguments up to a null entry.
+            status = AuthorizationExecuteWithPrivileges(authRef, command, AuthorizationFlags.Defaults, [.. arguments, null], IntPtr.Zero);
 
             if (status == 0)
             {
@@ -105,6 +110,17 @@ namespace ClientDraravo.Platforms.MacCatalyst
         {
             public uint count;
             public IntPtr items;
+        }
+
+        /// <summary>
+        /// One right of the set: its name, then an optional value and flags.
+        /// </summary>
+        private struct AuthorizationItem
+        {
+            public IntPtr name;
+            public nuint valueLength;
+            public IntPtr value;
+            public uint flags;
         }
     }
 }
