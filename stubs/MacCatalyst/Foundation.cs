@@ -18,7 +18,6 @@ namespace Foundation
 		readonly Guid valeur;
 		public NSUuid(Guid in_valeur) { valeur = in_valeur; }
 		public string AsString() => valeur.ToString().ToUpperInvariant();
-		public override string Description => AsString();
 	}
 
 	public class NSSet<T> : NSObject where T : NSObject

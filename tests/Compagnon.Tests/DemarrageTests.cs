@@ -16,6 +16,7 @@ public class DemarrageTests
 		Assert.Contains("=== MainPage", Appli.PremierEcran);
 		Assert.Contains(Appli.Utilisateur, Appli.PremierEcran);
 		Assert.Contains("Notifications non lues : 3", Appli.PremierEcran);
+		Assert.True(Guid.TryParse(MyData.appInfo.uuid, out _));
 
 		string ecran = await Appli.Accueil();
 		ecran = await Appli.Fait("click Support", "Lib : 2.4.0");

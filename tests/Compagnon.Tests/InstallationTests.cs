@@ -58,6 +58,13 @@ public class InstallationTests
 		Assert.Contains("incorrect ou périmé", await Appli.Fait("click Valider", "L'installation a échoué", 30000));
 		await Appli.Fait("answer Accéder au support", "=== PageSupport");
 
+		// Code faux alors que le service a perdu le téléchargement : l'échec est dit
+		await JusquAuCode("OTP1");
+		await Hote.SurUi(TalleNex.tacheLib.CTaskDraravo.plugin_ApicGetMedia_cancelDemat);
+		await Appli.Fait("type Saisissez votre code ici = 1111", "[Valider]");
+		Assert.Contains("Téléchargement des clefs impossible -42", await Appli.Fait("click Valider", "L'installation a échoué", 30000));
+		await Appli.Fait("answer Accéder au support", "=== PageSupport");
+
 		// Lien sans OTP
 		await Appli.Accueil();
 		await Appli.Fait("url compagnon://install?mediaid=MEDIA1", "=== PageSetup1Select");

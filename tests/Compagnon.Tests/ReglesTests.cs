@@ -80,10 +80,45 @@ public class ReglesTests
 
 			CDecodeUrl.init($"compagnon://sendmessage?to=a@b.example&data={B64("Corps")}");
 			Assert.Single(recus);
+
+			// Après un bon lien, un lien illisible ne renvoie pas l'ancien message
+			CDecodeUrl.init($"compagnon://sendmessage?to=a@b.example&subject={B64("Sujet é")}&data={B64("Corps")}");
+			Assert.False(CDecodeUrl.init("compagnon://sendmessage:port"));
+			Assert.Equal(2, recus.Count);
 		}
 		finally
 		{
 			WeakReferenceMessenger.Default.UnregisterAll(destinataire);
+		}
+	}
+
+	[Fact]
+	public void CStorage_getFiles_liste_le_dossier_demande_meme_en_partie_illisible()
+	{
+		string racine = Directory.CreateTempSubdirectory("liste").FullName;
+		File.SetUnixFileMode(racine, (UnixFileMode)0x1FF);
+		string a = Path.Combine(racine, "a"), b = Path.Combine(a, "b");
+		Directory.CreateDirectory(b);
+		File.WriteAllText(Path.Combine(a, "un.txt"), "1");
+		File.WriteAllText(Path.Combine(b, "deux.txt"), "2");
+		try
+		{
+			CStorage.getFiles(a, Path.Combine(racine, "liste1.txt"));
+			Assert.Equal(new[] { Path.Combine(b, "deux.txt"), Path.Combine(a, "un.txt") }, File.ReadAllLines(Path.Combine(racine, "liste1.txt")).Order());
+			// Un second appel ne liste que son dossier
+			CStorage.getFiles(b, Path.Combine(racine, "liste2.txt"));
+			Assert.Equal(new[] { Path.Combine(b, "deux.txt") }, File.ReadAllLines(Path.Combine(racine, "liste2.txt")));
+
+			// Un dossier illisible donne son message, et la liste est écrite
+			File.SetUnixFileMode(Directory.CreateDirectory(Path.Combine(a, "illisible")).FullName, UnixFileMode.None);
+			Appli.CommeUtilisateur(() => { CStorage.getFiles(a, Path.Combine(racine, "liste3.txt")); return 0; });
+			string[] lignes = File.ReadAllLines(Path.Combine(racine, "liste3.txt"));
+			Assert.Contains(Path.Combine(b, "deux.txt"), lignes);
+			Assert.Contains(lignes, l => l.Contains("denied"));
+		}
+		finally
+		{
+			Directory.Delete(racine, true);
 		}
 	}
 

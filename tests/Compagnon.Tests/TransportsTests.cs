@@ -22,6 +22,7 @@ public class TransportsTests
 			Assert.False(lib.statusConnecte());
 			ackNonQuery res = lib.fctGenerique<ackNonQuery>("global_tic");
 			Assert.Equal((-999, "La communication avec le service est impossible"), (res.entete.Errno, res.entete.Error));
+			Assert.Null(lib.genericFonction("global_tic"));
 		}
 		finally
 		{

@@ -71,6 +71,7 @@ namespace TalleNex.Commun
         {
             url = in_url;
             urlValide = false;
+            methode = "";
             try
             {
                 System.UriBuilder builder = new System.UriBuilder(in_url);
@@ -96,8 +97,7 @@ namespace TalleNex.Commun
             // QR-code scans only fill the parameters; the caller builds the install itself.
             if (!in_qrcode)
             {
-                // After a parse failure methode keeps the previous link's host, so the previous
-                // action can be dispatched again with the old parameters.
+                // After a parse failure methode is empty, so nothing is dispatched.
                 switch (methode)
                 {
                     case hostUrlInstallCle:
@@ -238,9 +238,8 @@ namespace TalleNex.Commun
             // Subject, body and attachment list are base64-encoded in the link.
             messageFromUrl.sujet = CStringManipulation.Base64Decode( subjectBase64Encoded);
             messageFromUrl.data = CStringManipulation.Base64Decode(dataBase64Encoded);
-            // getParamValue never returns null, so this branch always runs; an absent "pj" decodes
-            // from "".
-            if(pjBase64Encoded != null)
+            // getParamValue returns "" for an absent "pj": the list then stays empty.
+            if(pjBase64Encoded != string.Empty)
             {
                 string pj =CStringManipulation.Base64Decode(pjBase64Encoded);
                 // Attachments are a comma-separated list; a comma inside a path splits it.

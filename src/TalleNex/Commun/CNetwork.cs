@@ -24,8 +24,9 @@ namespace TalleNex.commun
             //parcourir les interfaces et rechercher les interfaces actives ethernet et wifi
             foreach (NetworkInterface item in listInterface)
             {
-                if (item.NetworkInterfaceType == NetworkInterfaceType.Wireless80211
+                if ((item.NetworkInterfaceType == NetworkInterfaceType.Wireless80211
                     || item.NetworkInterfaceType == NetworkInterfaceType.Ethernet)
+                    && item.OperationalStatus == OperationalStatus.Up)
                 {
                     UnicastIPAddressInformationCollection listeAdrressesIP = item.GetIPProperties().UnicastAddresses;
                     foreach (UnicastIPAddressInformation item2 in listeAdrressesIP)

@@ -64,7 +64,7 @@ namespace TalleNex.Commun
             try
             {
                 // Recherche le fichier dans les applications     
-                var stream = await FileSystem.OpenAppPackageFileAsync(in_nomFichier);
+                using var stream = await FileSystem.OpenAppPackageFileAsync(in_nomFichier);
                 // Copie le fichier en mémoire     
                 byte[] data;
                 using (MemoryStream ms = new MemoryStream())
@@ -128,9 +128,8 @@ namespace TalleNex.Commun
         }
         private static List<string> listeRep =  new List<string>();
         /// <summary>
-        /// Recursive walk that accumulates into a static list that is never cleared, so repeated
-        /// calls re-add and rescan the same folders. An unreadable folder adds its error message in
-        /// place of a path.
+        /// Recursive walk that accumulates into a static list, cleared by getFiles before each walk.
+        /// An unreadable folder adds its error message in place of a path.
         /// </summary>
         private static  void getDir(string in_dir)
         {
@@ -157,16 +156,25 @@ namespace TalleNex.Commun
         {
             List<FileInfo> listefiles = new List<FileInfo>();
             List<string> listeStringRetour = new List<string>();
+            listeRep.Clear();
             getDir(in_dir);
             foreach (var item in listeRep)
             {
                 if (Directory.Exists(item))
                 {
-                    string[] fileArray = Directory.GetFiles(item, "*.*");
-                    foreach (var item2 in fileArray)
+                    try
                     {
-                        listefiles.Add(new FileInfo(item2));
-                        listeStringRetour.Add(item2);
+                        string[] fileArray = Directory.GetFiles(item, "*.*");
+                        foreach (var item2 in fileArray)
+                        {
+                            listefiles.Add(new FileInfo(item2));
+                            listeStringRetour.Add(item2);
+                        }
+                    }
+                    catch (Exception p)
+                    {
+                        // Un dossier illisible donne son message, comme dans getDir
+                        listeStringRetour.Add(p.Message);
                     }
                 }
                 else

@@ -67,7 +67,7 @@ namespace TalleNex.Commun
             // On Mac the device name is replaced by "Mac".
             dev = string.Join(" ", DeviceInfo.Current.Manufacturer, isMacOS?"Mac":DeviceInfo.Name, DeviceInfo.Current.Model);
             // Uses UIKit, so this constructor only builds on Apple targets such as Mac Catalyst.
-            uuid = UIKit.UIDevice.CurrentDevice.IdentifierForVendor.Description;
+            uuid = UIKit.UIDevice.CurrentDevice.IdentifierForVendor.AsString();
             OS = AppDelegate.GetOsVersion();
             arch = RuntimeInformation.ProcessArchitecture.ToString().ToLower();
             // Only the major number is kept: "14.2.1" gives versionInt 14. A non-numeric first

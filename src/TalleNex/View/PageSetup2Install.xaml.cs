@@ -5,7 +5,7 @@ using TalleNex.ViewModel;
 
 namespace TalleNex.View;
 
-[QueryProperty("Boolean", "sendsms")]
+[QueryProperty(nameof(sendsms), "sendsms")]
 public partial class PageSetup2Install : ContentPage
 {
     public ViewModelSetupCles VMSetupCle { get; set; } = new ViewModelSetupCles();
@@ -30,6 +30,7 @@ public partial class PageSetup2Install : ContentPage
         if (MyData.startFromUrl.install.isHandled)
         {
             await Shell.Current.GoToAsync("..");
+            return;
         }
         MyData.startFromUrl.install.isHandled = true;
         VMSetupCle.MSetupCle.TexteSetup = "";

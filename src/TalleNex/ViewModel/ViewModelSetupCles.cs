@@ -131,8 +131,8 @@ namespace TalleNex.ViewModel
 								MSetupCle.ProgressActivityVisible = false;
 								MSetupCle.ProgressBarVisible = false;
 
-								// The time estimate is measured from this point, so the SMS and
-								// code-entry wait counts toward elapsed time.
+								// The time estimate starts again once the install code is
+								// accepted, so the SMS and code-entry wait is not counted.
 								tDeb = DateTime.Now;
 							}
 							else
@@ -245,6 +245,11 @@ namespace TalleNex.ViewModel
 											demandeUtilisateur = true;
 										}
 									}
+									else
+									{
+										numEtat = etatSetup.etapeFinEchec;
+										setTexteProgression($"Téléchargement des clefs impossible {res51Xml.entete.Errno} {res51Xml.entete.Error}");
+									}
 
 									if (demandeUtilisateur)
 									{
@@ -274,6 +279,7 @@ namespace TalleNex.ViewModel
 							{
 								numEtat = etatSetup.etape8AttenteFinTelechargement;
 								delayAdaptatif = 2000;
+								tDeb = DateTime.Now;
 							}
 							else
 							{
@@ -383,6 +389,9 @@ namespace TalleNex.ViewModel
 			{
 				CGestionErreur.ajouteErreur(exc);
 				retour = -999;
+				MSetupCle.InstallEnCours = false;
+				MSetupCle.ProgressActivityVisible = false;
+				MSetupCle.ProgressBarVisible = false;
 			}
 
 			if (MSetupCle.annulation)

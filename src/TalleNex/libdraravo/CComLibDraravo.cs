@@ -117,8 +117,8 @@ namespace TalleNex.libdraravo
 
 		/// <summary>
 		/// Sends one request and deserialises the reply into T. Errors never throw: they land in
-		/// out_entete. A disconnected or failed call returns a new T with default fields, so T
-		/// needs a public parameterless constructor.
+		/// out_entete. A disconnected or failed call returns a new T with default fields, or null
+		/// for a string.
 		/// </summary>
 		private T transactionAvecLibDraravo<T>(string in_action, out CXmlEntete out_entete, Dictionary<string, string> in_listeParam = null)
 		{
@@ -131,7 +131,7 @@ namespace TalleNex.libdraravo
 			{
 				out_entete.Error = "La communication avec le service est impossible";
 				out_entete.Errno = -999;
-				return (T)Activator.CreateInstance(typeof(T));
+				return typeof(T) == typeof(string) ? default(T) : (T)Activator.CreateInstance(typeof(T));
 			}
 
 			try
@@ -289,8 +289,8 @@ namespace TalleNex.libdraravo
 			}
 
 			// Reached for ackNonQuery, on empty replies and after any caught exception, so callers
-			// always get a non-null object here.
-			return (T)Activator.CreateInstance(typeof(T));
+			// always get a non-null object here, but for a string (no parameterless constructor).
+			return typeof(T) == typeof(string) ? default(T) : (T)Activator.CreateInstance(typeof(T));
 		}
 		/// <summary>
 		/// A null value gives a self-closing element; values are escaped with
