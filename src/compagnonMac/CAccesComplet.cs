@@ -16,10 +16,10 @@ namespace compagnonMac
             return Directory.Exists(pathApimail);
         }
 
-        public static void verifAccesComplet(bool in_installedApimail, out bool out_ok, out bool out_ok2, out bool out_permApimail, out bool out_hasPermission, out string out_cmdResult)
+        public static void verifAccesComplet(bool in_installedApimail, out bool out_accesService, out bool out_accesIhm, out bool out_permApimail, out bool out_hasPermission, out string out_cmdResult)
         {
-            out_ok = false;
-            out_ok2 = false;
+            out_accesService = false;
+            out_accesIhm = false;
             out_permApimail = false;
             out_hasPermission = false;
             try
@@ -46,11 +46,11 @@ namespace compagnonMac
                     bool autorise = champs.Length > 1 && champs[1].Trim() == "2";
                     if (champs[0].Contains(LoginItemHelper.nomService))
                     {
-                        out_ok |= autorise;
+                        out_accesService |= autorise;
                     }
                     else if (champs[0] == AppInfo.Current.PackageName)
                     {
-                        out_ok2 |= autorise;
+                        out_accesIhm |= autorise;
                     }
                     else if (in_installedApimail && champs[0].Contains(LoginItemHelper.nomApimail))
                     {

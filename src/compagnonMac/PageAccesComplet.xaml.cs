@@ -55,9 +55,9 @@ public partial class PageAccesComplet : ContentPage
 			if (! mAcces.AccesService) ellipseService.FadeTo(1.0, 1000);
 			else ellipseService.Opacity = 1.0;
 			await Task.Delay(1000);
-			CAccesComplet.verifAccesComplet(MyData.data.installedApimail, out bool ok, out bool ok2, out bool permApimail, out bool hasPermission, out var cmdResult);
-			mAcces.AccesIhm = ok2;
-			mAcces.AccesService = ok;
+			CAccesComplet.verifAccesComplet(MyData.data.installedApimail, out bool accesService, out bool accesIhm, out bool permApimail, out bool hasPermission, out var cmdResult);
+			mAcces.AccesIhm = accesIhm;
+			mAcces.AccesService = accesService;
 			mAcces.ListedApimail = hasPermission;
 			mAcces.AccesApimail = permApimail;
 			// The mail-client help appears only after both other grants are in place, and only

@@ -161,12 +161,12 @@ public partial class ModelNotif : ObservableObject
         var rg = reg.Matches(tt);
         if (rg.Count > 0)
         {
-            var ex = rg.FirstOrDefault(match => match.Groups[0].Value.Contains("compagnon://"));
+            var lien = rg.FirstOrDefault(match => match.Groups[0].Value.Contains("compagnon://"));
             // Attention le lien rustine peut ne pas fonctionner si 2 liens draravo sont presents
-            if (ex != null)
+            if (lien != null)
             {
                 IsLink = true;
-                Link = ex.Groups[0].Value;
+                Link = lien.Groups[0].Value;
             }
         }
     }

@@ -46,11 +46,11 @@ public partial class PageNotifListe : ContentPage
 
         if (sender is VisualElement control)
         {
-            if (control.BindingContext is Notification Maj)
+            if (control.BindingContext is Notification notif)
             {
                 try
                 {
-                    await Shell.Current.GoToAsync($"{nameof(PageNotif)}?Notif={Maj.numero}");
+                    await Shell.Current.GoToAsync($"{nameof(PageNotif)}?Notif={notif.numero}");
                 }
                 catch (Exception)
                 {

@@ -206,8 +206,8 @@ public partial class PageSetup2Install : ContentPage
 
     private async void cancel_Clicked(object sender, EventArgs e)
     {
-        bool a = await DisplayAlert("Installation en cours", "Souhaitez vous annuler ?", "Oui", "Non");
-        if (a)
+        bool annuler = await DisplayAlert("Installation en cours", "Souhaitez vous annuler ?", "Oui", "Non");
+        if (annuler)
         {
             await VMSetupCle.annule();
         }

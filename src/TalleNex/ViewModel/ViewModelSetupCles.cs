@@ -305,10 +305,10 @@ namespace TalleNex.ViewModel
 								}
 							}
 
-							CXmlkeyDownloadInfo res51Xml1 = CTaskDraravo.plugin_ApicGetMedia_getDownloadKeyInfo();
-							if (res51Xml1.entete.Errno == CConstanteErreur.eRetour_ok)
+							CXmlkeyDownloadInfo res8Xml = CTaskDraravo.plugin_ApicGetMedia_getDownloadKeyInfo();
+							if (res8Xml.entete.Errno == CConstanteErreur.eRetour_ok)
 							{
-								switch (res51Xml1.state)
+								switch (res8Xml.state)
 								{
 									case "requestSentWaiting":
 										setTexteProgression(String.Join(Environment.NewLine,
@@ -320,19 +320,19 @@ namespace TalleNex.ViewModel
 									case "WaitingToDecrypt":
 									case "WaitForOTP":
 									case "Unknown":
-										if (res51Xml1.numberOfBloc > 0)
+										if (res8Xml.numberOfBloc > 0)
 										{
 											// Example: block 30 of 120 gives 0.25 and 25%. The
 											// check above it prevents division by zero.
-											MSetupCle.ValeurProgressionChargement = (double)res51Xml1.currentBloc / (double)res51Xml1.numberOfBloc;
+											MSetupCle.ValeurProgressionChargement = (double)res8Xml.currentBloc / (double)res8Xml.numberOfBloc;
 											MSetupCle.ValeurIntProgressionChargement = (int)(100 * MSetupCle.ValeurProgressionChargement);
-											setTexteProgression(res51Xml1.stateAsString + " " + calculTempsRestant(tDeb, MSetupCle.ValeurProgressionChargement));
+											setTexteProgression(res8Xml.stateAsString + " " + calculTempsRestant(tDeb, MSetupCle.ValeurProgressionChargement));
 										}
 										else
 										{
 											setTexteProgression($"Attente démarrage du téléchargement...");
 										}
-										if (res51Xml1.numberOfBloc > 0 && res51Xml1.currentBloc == res51Xml1.numberOfBloc)
+										if (res8Xml.numberOfBloc > 0 && res8Xml.currentBloc == res8Xml.numberOfBloc)
 										{
 											MSetupCle.ProgressActivityVisible = true;
 											MSetupCle.ProgressBarVisible = false;
@@ -356,14 +356,14 @@ namespace TalleNex.ViewModel
 									// Unlisted states only show their text and keep polling in
 									// step 8.
 									default:
-										setTexteProgression($"{res51Xml1.stateAsString}");
+										setTexteProgression($"{res8Xml.stateAsString}");
 										break;
 								}
 							}
 							else
 							{
 								numEtat = etatSetup.etapeFinEchec;
-								setTexteProgression($"Téléchargement des clefs impossible {res51Xml1.entete.Errno} {res51Xml1.entete.Error}");
+								setTexteProgression($"Téléchargement des clefs impossible {res8Xml.entete.Errno} {res8Xml.entete.Error}");
 							}
 
 
