@@ -22,7 +22,7 @@ public static class LoginItemHelper
     public static bool registerOuvertureSession()
     {
         bool ret = false;
-        string res = execOsaScript(scriptLogin);
+        execOsaScript(scriptLogin);
         ret = checkOuvertureSession();
         return ret;
     }
@@ -30,20 +30,20 @@ public static class LoginItemHelper
     public static bool unregisterOuvertureSession()
     {
         bool ret = false;
-        string res = execOsaScript(scriptDeleteLogin);
+        execOsaScript(scriptDeleteLogin);
         return ret;
     }
 
     public static bool minimize()
     {
         bool ret = false;
-        string res = execOsaScript(scriptMinimize);
+        execOsaScript(scriptMinimize);
         return ret;
     }
     public static bool bringToFront()
     {
         bool ret = false;
-        string res = execOsaScript(scriptBringToFront);
+        execOsaScript(scriptBringToFront);
         return ret;
     }
 

@@ -55,7 +55,7 @@ public partial class PageProxy : ContentPage
     private async void proxyDefaut_Clicked(object sender, EventArgs e)
     {
         MyData.options.setProxyDefaut();
-        bool res = await testConnexionProxy();
+        await testConnexionProxy();
     }
 
     private void proxyCustom_Clicked(object sender, EventArgs e)
@@ -87,7 +87,7 @@ public partial class PageProxy : ContentPage
             await DisplayAlert("Erreur de saisie", "Veuillez saisir le port du Proxy", "Ok");
             return;
         }
-        bool res = await testConnexionProxy();
+        await testConnexionProxy();
     }
 
 

@@ -160,7 +160,7 @@ public partial class DetailPage :ContentPage,IQueryAttributable
         {
             // The returned bool is ignored and any exception is swallowed, so a failure to open
             // gives no feedback.
-            var b = await Launcher.Default.OpenAsync(appInfo.urlEspaceUtilisateur);
+            await Launcher.Default.OpenAsync(appInfo.urlEspaceUtilisateur);
         }
         catch(Exception)
         {

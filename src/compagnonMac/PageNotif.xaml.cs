@@ -41,8 +41,8 @@ public partial class PageNotif : ContentPage, IQueryAttributable
         mNotif = new ModelNotif(notifcourant);
         // Marks the notification displayed and read, then recomputes the unread counter so the
         // badge and NotificationActive match the stored state.
-        var rr = CTaskDraravo.notifications_setDisplayed(mNotif.notif.numero);
-        rr = CTaskDraravo.notifications_SetRead(mNotif.notif.numero);
+        CTaskDraravo.notifications_setDisplayed(mNotif.notif.numero);
+        CTaskDraravo.notifications_SetRead(mNotif.notif.numero);
         MyData.mVm.CptNotification = CTaskDraravo.notifications_notificationUnreadCount();
         MyData.mVm.NotificationActive = MyData.mVm.CptNotification > 0;
         mNotif.notif.flagNonLu = false;
@@ -88,7 +88,7 @@ public partial class PageNotif : ContentPage, IQueryAttributable
 
     private async void noRemind_Clicked(object obj, EventArgs e)
     {
-        var rr = CTaskDraravo.notifications_SetRead(mNotif.notif.numero);
+        CTaskDraravo.notifications_SetRead(mNotif.notif.numero);
         mNotif.notif.flagNonLu = false;
         await Shell.Current.GoToAsync("..");
     }
@@ -108,7 +108,7 @@ public partial class PageNotif : ContentPage, IQueryAttributable
             await DisplayAlert("erreur d'affichage", ex.Message, "Ok");
         }
 
-        var rr = CTaskDraravo.notifications_SetRead(mNotif.notif.numero);
+        CTaskDraravo.notifications_SetRead(mNotif.notif.numero);
         mNotif.notif.flagNonLu = false;
     }
     

@@ -76,7 +76,7 @@ public partial class PageNotifListe : ContentPage
                         await Microsoft.Maui.ApplicationModel.Launcher.OpenAsync("file://" + notif.fichierCacheHtml);
                         // la notification n'est plus non lue
                         notif.flagNonLu = false;
-                        int efface = TalleNex.tacheLib.CTaskDraravo.notifications_SetRead(notif.numero);
+                        TalleNex.tacheLib.CTaskDraravo.notifications_SetRead(notif.numero);
                     }
 
                 }

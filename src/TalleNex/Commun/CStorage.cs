@@ -184,7 +184,6 @@ namespace TalleNex.Commun
                     listeStringRetour.Add(item);
                 }
             }
-            string? txtReponse = string.Join(Environment.NewLine, listeStringRetour.ToArray());
             // Pass "" to skip writing the listing file.
             if (in_fileTxt!=string.Empty)
             {

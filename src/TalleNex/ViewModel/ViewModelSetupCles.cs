@@ -6,7 +6,6 @@ using TalleNex.tacheLib;
 using compagnonMac.libdraravo;
 using System;
 using System.Linq;
-using System.Reflection;
 using System.Threading.Tasks;
 
 namespace TalleNex.ViewModel
@@ -62,10 +61,6 @@ namespace TalleNex.ViewModel
 				System.IO.Directory.CreateDirectory(CStorage.keyfolder);
 			}
 
-			Assembly a = Assembly.GetExecutingAssembly();
-			string dir_assembly = a.Location;
-			string dir_exec = System.IO.Path.GetDirectoryName(dir_assembly);
-			
 			// Définir le répertoire pour le plugin
 			CStorage.pluginDir = "/Applications/compagnonservice";
 
@@ -324,7 +319,7 @@ namespace TalleNex.ViewModel
 										{
 											// Example: block 30 of 120 gives 0.25 and 25%. The
 											// check above it prevents division by zero.
-											MSetupCle.ValeurProgressionChargement = (double)res8Xml.currentBloc / (double)res8Xml.numberOfBloc;
+											MSetupCle.ValeurProgressionChargement = (double)res8Xml.currentBloc / res8Xml.numberOfBloc;
 											MSetupCle.ValeurIntProgressionChargement = (int)(100 * MSetupCle.ValeurProgressionChargement);
 											setTexteProgression(res8Xml.stateAsString + " " + calculTempsRestant(tDeb, MSetupCle.ValeurProgressionChargement));
 										}
@@ -415,8 +410,7 @@ namespace TalleNex.ViewModel
 		{
 			// Global progress is the state's enum value over 8. Example: value 4 gives 0.5,
 			// assuming the steps are numbered in order.
-			double temp = (double)numEtat / 8;
-			MSetupCle.ValeurProgressionGlobale = temp;
+			MSetupCle.ValeurProgressionGlobale = (double)numEtat / 8;
 		}
 
 		/// <summary>
