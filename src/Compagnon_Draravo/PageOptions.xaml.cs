@@ -52,7 +52,7 @@ public partial class PageOptions : ContentPage
             CXmlOptions xmlOptions = CTaskDraravo.loadOptions();
 
             // A null result or a nonzero Errno leaves the previously bound values unchanged.
-            if ((xmlOptions != null) && (xmlOptions.entete.Errno == 0))
+            if ((xmlOptions != null) && (xmlOptions.entete.Errno == CConstanteErreur.eRetour_ok))
             {
                 appdata.MyData.options.ProxyEnabled = xmlOptions.useProxy();
                 appdata.MyData.options.ProxyDefault = xmlOptions.useSystemProxy();

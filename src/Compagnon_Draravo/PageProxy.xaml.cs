@@ -104,7 +104,7 @@ public partial class PageProxy : ContentPage
         {
             ackNonQuery retourLogLevel = CTaskDraravo.updateOption("activeLog", MyData.options.LogLevel);
             ackNonQuery retourUseProxy = CTaskDraravo.updateOption("useProxy", MyData.options.ProxyEnabled);
-            paramOption = retourLogLevel.entete.Errno == 0 && retourUseProxy.entete.Errno == 0;
+            paramOption = retourLogLevel.entete.Errno == CConstanteErreur.eRetour_ok && retourUseProxy.entete.Errno == CConstanteErreur.eRetour_ok;
             if (MyData.options.ProxyEnabled)
             {
                 ackNonQuery retourUseSystemProxy = CTaskDraravo.updateOption("useSystemProxy", MyData.options.ProxyDefault);
@@ -117,11 +117,11 @@ public partial class PageProxy : ContentPage
 
                     // Every call is made before the results are checked, so a failure on one
                     // option does not stop the others from being sent.
-                    paramProxyOk = ((retourUseSystemProxy.entete.Errno == 0) && (retourIP.entete.Errno == 0)  && (retourPort.entete.Errno == 0) && (retourUser.entete.Errno == 0) && (retourPassword.entete.Errno == 0));
+                    paramProxyOk = ((retourUseSystemProxy.entete.Errno == CConstanteErreur.eRetour_ok) && (retourIP.entete.Errno == CConstanteErreur.eRetour_ok)  && (retourPort.entete.Errno == CConstanteErreur.eRetour_ok) && (retourUser.entete.Errno == CConstanteErreur.eRetour_ok) && (retourPassword.entete.Errno == CConstanteErreur.eRetour_ok));
                 }
                 else
                 {
-                    paramProxyOk = retourUseSystemProxy.entete.Errno == 0;
+                    paramProxyOk = retourUseSystemProxy.entete.Errno == CConstanteErreur.eRetour_ok;
                 }
             }
             else
@@ -152,7 +152,7 @@ public partial class PageProxy : ContentPage
         try 
         {
             ackNonQuery retourBdd = CTaskDraravo.saveOptions();
-            resSave = retourBdd.entete.Errno == 0;
+            resSave = retourBdd.entete.Errno == CConstanteErreur.eRetour_ok;
 
         }
         catch (Exception) 

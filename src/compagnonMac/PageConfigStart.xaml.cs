@@ -24,8 +24,8 @@ public partial class PageConfigStart : ContentPage
     {
         await Task.Run(() =>
         {
-            mConfigStart.ExistsLaunchAgent = LoginItemHelper.checkAutoStart("VERIFLAUNCHDAEMON");
-            mConfigStart.RunningShell = LoginItemHelper.checkAutoStart("VERIFRUNNINGDAEMON");
+            mConfigStart.ExistsLaunchAgent = LoginItemHelper.checkAutoStart(LoginItemHelper.VerifLaunchDaemon);
+            mConfigStart.RunningShell = LoginItemHelper.checkAutoStart(LoginItemHelper.VerifRunningDaemon);
             mConfigStart.DiagLaunchAgentOK = mConfigStart.ExistsLaunchAgent && mConfigStart.RunningShell;
             if (mConfigStart.DiagLaunchAgentOK)
             {

@@ -42,7 +42,7 @@ public partial class PageTrace : ContentPage
 		if (MyData.data.comPrete)
 		{
 			CXmlOptions ?reponse = CTaskDraravo.loadOptions();
-			if (reponse != null && reponse.entete.Errno == 0)
+			if (reponse != null && reponse.entete.Errno == CConstanteErreur.eRetour_ok)
 			{
 				TalleNex.appdata.MyData.options.ProxyEnabled = reponse.useProxy();
 				TalleNex.appdata.MyData.options.ProxyDefault = reponse.useSystemProxy();
@@ -74,7 +74,7 @@ public partial class PageTrace : ContentPage
 		CXmlEntete ?reponse = CTaskDraravo.getExportLog(fichierExport, CStorage.documentsDir, DateTime.Now.AddDays(-5), DateTime.Now, "");
 		bool logsOk = false;
 		string fullPathLocalExport = Path.Combine(CStorage.documentsDir, fichierExport);
-		if (File.Exists(fullPathLocalExport) && reponse != null && reponse.Errno == 0)
+		if (File.Exists(fullPathLocalExport) && reponse != null && reponse.Errno == CConstanteErreur.eRetour_ok)
 		{
 			FileInfo fileInfo = new FileInfo(fullPathLocalExport);
 			// An export of 2000 bytes or less counts as not enough logs, and the user is asked

@@ -65,7 +65,7 @@ public partial class PageSetup2Install : ContentPage
 
                 // Obtenez la liste des fichiers dans le répertoire source
                 string[] fichiersASauvegarder = Directory.GetFiles(CStorage.keyfolderV1);
-                string cheminDossierRacine = "/Library/Preferences/Draravo/Clefs";
+                string cheminDossierRacine = CStorage.keyfolderV1Legacy;
 
                 try
                 {

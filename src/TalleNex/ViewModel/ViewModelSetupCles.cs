@@ -290,7 +290,7 @@ namespace TalleNex.ViewModel
 								CXmlPostInstallUrl r = CTaskDraravo.plugin_ApicGetMedia_getPostInstallURL();
 								// The post-install URL is fetched once; an error message stored in
 								// the field stops it being requested again.
-								if (r.entete.Errno==0)
+								if (r.entete.Errno == CConstanteErreur.eRetour_ok)
 								{
 									MyData.startFromUrl.install.urlQuestionnaire = r.url;
 								}

@@ -275,7 +275,7 @@ namespace TalleNex.tacheLib
             // Also works before initDraravo: with no library object a default result is used
             // instead of throwing.
             CXmlVersionLib res = comLibDraravo?.fctGenerique<CXmlVersionLib>("global_getDraravo2Version") ?? new compagnonMac.libdraravo.CXmlVersionLib();
-            if (res.entete.Errno == 0)
+            if (res.entete.Errno == CConstanteErreur.eRetour_ok)
             {
                 // On success the text is the library version followed by a space and the process
                 // architecture; on failure it carries the error text.
